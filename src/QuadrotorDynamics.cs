@@ -1,0 +1,239 @@
+using System.Net.Sockets;
+using System.Net;
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Same controller as QuadrotorController with lower gains and a fixed desired heading, and it
+/// skips steps with no valid packet.
+/// </summary>
+public class QuadrotorDynamics : MonoBehaviour
+{
+    public string host = "localhost";
+    public int port = 12346;
+    public float thrust;
+    public Rigidbody rb;
+    public byte[] timestamp;
+    public bool timestamp_valid;
+    private UdpClient udp_client;
+    private IPEndPoint ip_endpoint;
+    public GameObject vehicle;
+    private const int POSE_LENGTH = (7);
+    private const int STAMP_LENGTH = (0);
+
+    private void Connect()
+    {
+        try
+        {
+            Debug.Log("Pose Grabber Setting Up Connection");
+            // A failed bind leaves the client null and GrabPose throws on the next step.
+            udp_client = new UdpClient(port);
+        }
+        catch (Exception err)
+        {
+            Debug.Log(err.Message);
+        }
+    }
+
+    private void Start()
+    {
+        Connect();
+        timestamp = new byte[0];
+        timestamp_valid = false;
+        rb = GetComponent<Rigidbody>();
+    }
+    // Returns a pose vector (of length 7)
+    private float[] GrabPose()
+    {
+        byte[] pose = null;
+        Debug.Log("Trying to grab pose");
+        if (udp_client.Available > 0)
+        {
+            Debug.Log("UDP client available");
+            // Keeps only the newest datagram; older queued ones are discarded.
+            while (udp_client.Available > 0)
+            {
+                pose = udp_client.Receive(ref ip_endpoint);
+            }
+            float[] pose_vector = new float[7];
+            // Only a 28-byte packet is used; anything else returns null and the step is skipped.
+            if ((POSE_LENGTH * 4) == pose.Length)
+            {
+                // STAMP_LENGTH is zero, so nothing is copied into the empty timestamp array.
+                Array.Copy(pose, timestamp, STAMP_LENGTH);
+                timestamp_valid = true;
+                for (int i = 0; i < POSE_LENGTH; ++i)
+                {
+                    pose_vector[i] = BitConverter.ToSingle(pose, 4 * (i));
+                }
+            }
+            else
+            {
+                Debug.Log("Failed to read a pose from UDP data");
+                return null;
+            }
+            return pose_vector;
+        }
+        Debug.Log("UDP client not available");
+        return null;
+    }
+    private void SetVehiclePose(float[] pose)
+    {
+        vehicle.transform.position = new Vector3(pose[0], pose[1], pose[2]);
+        vehicle.transform.rotation = new Quaternion(pose[3], pose[4], pose[5], pose[6]);
+    }
+
+    private float[,] MatrixTranspose(float[,] Matrix)
+    {
+        float[,] Transpose = new float[,] { { Matrix[0, 0], Matrix[1, 0], Matrix[2, 0] }, { Matrix[0, 1], Matrix[1, 1], Matrix[2, 1] }, { Matrix[0, 2], Matrix[1, 2], Matrix[2, 2] } };
+        return Transpose;
+    }
+    private float[,] MatrixSubtraction(float[,] MatrixA, float[,] MatrixB)
+    {
+
+        float[,] Result = new float[,] { { MatrixA[0, 0] - MatrixB[0, 0], MatrixA[0, 1] - MatrixB[0, 1], MatrixA[0, 2] - MatrixB[0, 2] },
+                                         { MatrixA[1, 0] - MatrixB[1, 0], MatrixA[1, 1] - MatrixB[1, 1], MatrixA[1, 2] - MatrixB[1, 2] },
+                                         { MatrixA[2, 0] - MatrixB[2, 0], MatrixA[2, 1] - MatrixB[2, 1], MatrixA[2, 2] - MatrixB[2, 2] } };
+        return Result;
+    }
+
+    private float[,] MatrixMultiplication(float[,] MatrixA, float[,] MatrixB)
+    {
+        float[,] Result = new float[,] {
+            { MatrixA[0, 0]*MatrixB[0, 0] + MatrixA[0, 1]*MatrixB[1,0] +  MatrixA[0,2]*MatrixB[2,0],
+              MatrixA[0, 0]*MatrixB[0, 1] + MatrixA[0, 1]*MatrixB[1,1] +  MatrixA[0,2]*MatrixB[2,1],
+              MatrixA[0, 0]*MatrixB[0, 2] + MatrixA[0, 1]*MatrixB[1,2] +  MatrixA[0,2]*MatrixB[2,2]},
+
+            { MatrixA[1, 0]*MatrixB[0, 0] + MatrixA[1, 1]*MatrixB[1,0] +  MatrixA[1,2]*MatrixB[2,0],
+              MatrixA[1, 0]*MatrixB[0, 1] + MatrixA[1, 1]*MatrixB[1,1] +  MatrixA[1,2]*MatrixB[2,1],
+              MatrixA[1, 0]*MatrixB[0, 2] + MatrixA[1, 1]*MatrixB[1,2] +  MatrixA[1,2]*MatrixB[2,2]},
+
+            { MatrixA[2, 0]*MatrixB[0, 0] + MatrixA[2, 1]*MatrixB[1,0] +  MatrixA[2,2]*MatrixB[2,0],
+              MatrixA[2, 0]*MatrixB[0, 1] + MatrixA[2, 1]*MatrixB[1,1] +  MatrixA[2,2]*MatrixB[2,1],
+              MatrixA[2, 0]*MatrixB[0, 2] + MatrixA[2, 1]*MatrixB[1,2] +  MatrixA[2,2]*MatrixB[2,2]}
+        };
+        return Result;
+    }
+
+    private Vector3 MatrixVectorMultiplication(float[,] Matrix, Vector3 Vector)
+    {
+        Vector3 Result = new Vector3(0, 0, 0);
+        Result.x = Matrix[0, 0] * Vector.x + Matrix[0, 1] * Vector.y + Matrix[0, 2] * Vector.z;
+        Result.y = Matrix[1, 0] * Vector.x + Matrix[1, 1] * Vector.y + Matrix[1, 2] * Vector.z;
+        Result.z = Matrix[2, 0] * Vector.x + Matrix[2, 1] * Vector.y + Matrix[2, 2] * Vector.z;
+        return Result;
+    }
+
+    private float VectorVectorMultiplication(Vector3 VectorA, Vector3 VectorB)
+    {
+        float Result = VectorA.x * VectorB.x + VectorA.y * VectorB.y + VectorA.z * VectorB.z;
+        return Result;
+    }
+
+    private float[,] MatrixScalarMultiplication(float[,] MatrixA, float Scalar)
+    {
+        float[,] Result = new float[,] {  { Scalar*MatrixA[0, 0], Scalar*MatrixA[0, 1], Scalar*MatrixA[0, 2] },
+                                          { Scalar*MatrixA[1, 0], Scalar*MatrixA[1, 1], Scalar*MatrixA[1, 2] },
+                                          { Scalar*MatrixA[2, 0], Scalar*MatrixA[2, 1], Scalar*MatrixA[2, 2] } };
+        return Result;
+    }
+
+    // Returns a control inputs vector (of length 4)
+    private Vector4 Controller(float[] pose, Rigidbody rb)
+    {
+
+        float m = rb.mass;
+        float g = 9.81f;
+
+        float k = 10;
+        float k_v = 12;
+        float k_Rd = 18;
+        float k_omega = -3.5f;
+
+        Vector3 q = rb.transform.position;
+        // Position is reordered from Unity's y-up into the controller's z-up frame.
+        Vector3 q_f = new Vector3(q.x, q.z, q.y);
+
+        Vector3 q_d = rb.velocity;
+        q_d = new Vector3(q_d.x, q_d.z, q_d.y);
+        Vector3 R = rb.transform.eulerAngles;
+        // Degrees become radians with negated angles and y/z swapped.
+        R = new Vector3(-R.x / 180 * Mathf.PI, -R.z / 180 * Mathf.PI, -R.y / 180 * Mathf.PI);
+        Vector3 T = new Vector3(pose[0], pose[1], pose[2]);
+        Vector3 q_ddT = new Vector3(0, 0, 0);
+        Vector3 q_d3 = new Vector3(0, 0, 0);
+        Vector3 omega_d = new Vector3(0, 0, 0);
+        Vector3 e = q_f - T;
+        Vector3 e_dot = q_d - q_d3;
+        // At rest on target this equals (0, 0, m*9.81), the hover force.
+        Vector3 FyPlus = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
+        Vector3 FyMinus = new Vector3(0, 0, 0);
+        // Magnitude is never negative, so only the normalising branch runs.
+        if (FyPlus.magnitude < 0)
+        {
+            FyMinus = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / 0.1f;
+        }
+        else
+        {
+            FyPlus = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
+            // Dividing by the magnitude gives a unit z axis; a zero vector would give NaN.
+            FyMinus = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / FyPlus.magnitude;
+        }
+        Vector3 Fy = FyMinus;
+
+        // Fixing the desired x axis avoids the zero vector above the target, but Fy parallel to x
+        // would still zero the cross product.
+        Vector3 xcDesired = new Vector3(1, 0, 0);
+        Vector3 ZBcrossXC = Vector3.Cross(Fy, xcDesired);
+        Vector3 YBDesired = Vector3.Cross(Fy, xcDesired) / ZBcrossXC.magnitude;
+        float[,] Rd_Matrix = new float[,] { { xcDesired[0], xcDesired[1], xcDesired[2] }, { YBDesired[0], YBDesired[1], YBDesired[2] }, { Fy[0], Fy[1], Fy[2] } };
+
+        float[,] R_pitch3 = MatrixTranspose(new float[,] { { 1, 0, 0 },
+                                                 { 0, Mathf.Cos(R[0]), -Mathf.Sin(R[0])},
+                                                 { 0, Mathf.Sin(R[0]), Mathf.Cos(R[0]) } });
+
+        float[,] R_roll3 = MatrixTranspose(new float[,] { {Mathf.Cos(R[1]), 0, Mathf.Sin(R[1]) },
+                                                { 0, 1, 0},
+                                                { -Mathf.Sin(R[1]), 0, Mathf.Cos(R[1])}});
+
+        float[,] R_yaw3 = MatrixTranspose(new float[,] { {Mathf.Cos(R[2]), -Mathf.Sin(R[2]), 0 },
+                                                { Mathf.Sin(R[2]), Mathf.Cos(R[2]), 0 },
+                                                { 0, 0, 1}});
+        float[,] Ry3 = MatrixMultiplication(R_pitch3, MatrixMultiplication(R_roll3, R_yaw3));
+        Vector3 omega = rb.angularVelocity;
+        omega = new Vector3(-omega.x, -omega.z, -omega.y);
+        // The skew-symmetric part of the rotation mismatch; entries [2,1], [0,2], [1,0] form the
+        // error vector.
+        float[,] Wy = MatrixScalarMultiplication((MatrixSubtraction(MatrixMultiplication(MatrixTranspose(Rd_Matrix), Ry3),
+                                         MatrixMultiplication(MatrixTranspose(Ry3), Rd_Matrix))), 0.5f);
+        Vector3 Wy_Vector = new Vector3(Wy[2, 1], Wy[0, 2], Wy[1, 0]);
+        Vector3 e_omega = omega - MatrixVectorMultiplication(MatrixTranspose(Ry3), MatrixVectorMultiplication(Rd_Matrix, omega_d));
+        float u1 = -VectorVectorMultiplication((k * e + k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT),
+                                 MatrixVectorMultiplication(Ry3, new Vector3(0, 0, 1)));
+        // With k_omega negative, this term grows with angular velocity error.
+        Vector3 M = -k_Rd * Wy_Vector - k_omega * e_omega;
+        Vector4 result = new Vector4(M.x, M.y, M.z, u1);
+        return result;
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+    }
+
+    void FixedUpdate()
+    {
+        float[] pose = GrabPose();
+        // Skipping the step leaves no force or torque applied, so the body falls under gravity
+        // until a packet arrives.
+        if (pose == null)
+        {
+            return;
+        }
+        Vector4 inputs = Controller(pose, rb);
+        // Swaps y and z back into Unity's axis order before applying torque.
+        Vector3 Torque_Inputs = new Vector3(inputs.x, inputs.z, inputs.y);
+        rb.AddForce(transform.up * inputs.w);
+        rb.AddTorque(Torque_Inputs);
+    }
+}

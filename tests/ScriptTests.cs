@@ -149,14 +149,16 @@ public class QuadrotorTests
         Assert.Equal(new Vector3(0, 0, torque).ToString(), rb.GetAccumulatedTorque().ToString());
     }
 
-    [Fact]
-    public void ControllerFliesToTheTarget()
+    [Theory]
+    [InlineData("quadrotor", 12403, 50, 25)]
+    [InlineData("dynamics", 12405, 10, 18)]
+    public void FliesToTheTarget(string name, int port, float k, float k_Rd)
     {
-        Rigidbody rb = Started("quadrotor", 12403, new Vector3(0, 1, 0));
-        Scene.Send(12403, 1, 0, 2, 0, 0, 0, 1);
+        Rigidbody rb = Started(name, port, new Vector3(0, 1, 0));
+        Scene.Send(port, 1, 0, 2, 0, 0, 0, 1);
         Scene.Step(rb.gameObject, "FixedUpdate");
 
-        AssertPushes(rb, 50, 25, -1, -1);
+        AssertPushes(rb, k, k_Rd, -1, -1);
     }
 
     [Fact]
@@ -169,16 +171,6 @@ public class QuadrotorTests
         Scene.Send(12404, 1, 0, 2);
         Scene.Step(rb.gameObject, "FixedUpdate");
         AssertPushes(rb, 50, 25, 2, 1);
-    }
-
-    [Fact]
-    public void DynamicsFliesToTheTarget()
-    {
-        Rigidbody rb = Started("dynamics", 12405, new Vector3(0, 1, 0));
-        Scene.Send(12405, 1, 0, 2, 0, 0, 0, 1);
-        Scene.Step(rb.gameObject, "FixedUpdate");
-
-        AssertPushes(rb, 10, 18, -1, -1);
     }
 
     [Fact]

@@ -58,7 +58,7 @@ namespace UnityEngine
         // Start, Update and FixedUpdate.
         public void SendMessage(string methodName)
         {
-            foreach (Component component in components.ToArray())
+            foreach (Component component in components)
                 if (component is MonoBehaviour)
                     component.GetType()
                         .GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)

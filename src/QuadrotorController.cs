@@ -21,6 +21,7 @@ public class QuadrotorController : MonoBehaviour
     public bool timestamp_valid;
     private UdpClient udp_client;
     private IPEndPoint ip_endpoint;
+    private float[] pose_vector = new float[7];
     public GameObject vehicle;
     private const int POSE_LENGTH = (7);
     private const int STAMP_LENGTH = (0);
@@ -57,7 +58,7 @@ public class QuadrotorController : MonoBehaviour
             {
                 pose = udp_client.Receive(ref ip_endpoint);
             }
-            float[] pose_vector = new float[7];
+            pose_vector = new float[7];
             // Expects exactly 28 bytes, seven 4-byte floats: position then quaternion.
             if ((POSE_LENGTH * 4) == pose.Length)
             {
@@ -78,9 +79,9 @@ public class QuadrotorController : MonoBehaviour
             return pose_vector;
         }
         Debug.Log("UDP client not available");
-        // With no packet this step the target also falls back to the origin, so targets are not
-        // held between packets.
-        return new float[] { 0, 0, 0, 1, 0, 0, 1 };
+        // With no packet this step the last target is held; before the first packet it is the
+        // origin.
+        return pose_vector;
     }
     private void SetVehiclePose(float[] pose)
     {
@@ -192,11 +193,13 @@ public class QuadrotorController : MonoBehaviour
         }
         Vector3 Fy = FyMinus;
         
-        // The desired x axis lies along the horizontal position error and is zero when the vehicle
-        // is over the target, which makes the cross product below zero and YBDesired NaN.
-        Vector3 xcDesired = new Vector3(e.x, e.y, 0);
+        // The desired x axis lies along the horizontal position error, or along x when the vehicle
+        // is over the target and that error is zero.
+        Vector3 xcDesired = e.x == 0 && e.y == 0 ? new Vector3(1, 0, 0) : new Vector3(e.x, e.y, 0);
         Vector3 ZBcrossXC = Vector3.Cross(Fy, xcDesired);
         Vector3 YBDesired = Vector3.Cross(Fy, xcDesired) / ZBcrossXC.magnitude;
+        // The x axis is made perpendicular to Fy and YBDesired so that Rd is a rotation.
+        xcDesired = Vector3.Cross(YBDesired, Fy);
         float[,] Rd_Matrix = new float[,] { { xcDesired[0], xcDesired[1], xcDesired[2] }, { YBDesired[0], YBDesired[1], YBDesired[2] }, { Fy[0], Fy[1], Fy[2] } };
 
         // Each elementary rotation is transposed before composing, giving the inverse of the Euler
@@ -221,9 +224,8 @@ public class QuadrotorController : MonoBehaviour
                                          MatrixMultiplication(MatrixTranspose(Ry3), Rd_Matrix))),0.5f);
         Vector3 Wy_Vector = new Vector3(Wy[2, 1], Wy[0, 2], Wy[1, 0]);
         Vector3 e_omega = omega - MatrixVectorMultiplication(MatrixTranspose(Ry3), MatrixVectorMultiplication(Rd_Matrix, omega_d));
-        // Thrust is the force demand projected on the body z axis; the sign of the k terms here
-        // differs from FyPlus.
-        float u1 = -VectorVectorMultiplication((k * e + k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT),
+        // Thrust is the force demand FyPlus projected on the body z axis.
+        float u1 = VectorVectorMultiplication((-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT),
                                  MatrixVectorMultiplication(Ry3, new Vector3(0, 0, 1)));
         // k_omega is negative, so this term adds angular velocity error rather than damping it.
         Vector3 M = -k_Rd * Wy_Vector - k_omega * e_omega;

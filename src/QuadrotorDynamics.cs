@@ -186,6 +186,8 @@ public class QuadrotorDynamics : MonoBehaviour
         Vector3 xcDesired = new Vector3(1, 0, 0);
         Vector3 ZBcrossXC = Vector3.Cross(Fy, xcDesired);
         Vector3 YBDesired = Vector3.Cross(Fy, xcDesired) / ZBcrossXC.magnitude;
+        // The x axis is made perpendicular to Fy and YBDesired so that Rd is a rotation.
+        xcDesired = Vector3.Cross(YBDesired, Fy);
         float[,] Rd_Matrix = new float[,] { { xcDesired[0], xcDesired[1], xcDesired[2] }, { YBDesired[0], YBDesired[1], YBDesired[2] }, { Fy[0], Fy[1], Fy[2] } };
 
         float[,] R_pitch3 = MatrixTranspose(new float[,] { { 1, 0, 0 },
@@ -208,7 +210,7 @@ public class QuadrotorDynamics : MonoBehaviour
                                          MatrixMultiplication(MatrixTranspose(Ry3), Rd_Matrix))), 0.5f);
         Vector3 Wy_Vector = new Vector3(Wy[2, 1], Wy[0, 2], Wy[1, 0]);
         Vector3 e_omega = omega - MatrixVectorMultiplication(MatrixTranspose(Ry3), MatrixVectorMultiplication(Rd_Matrix, omega_d));
-        float u1 = -VectorVectorMultiplication((k * e + k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT),
+        float u1 = VectorVectorMultiplication((-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT),
                                  MatrixVectorMultiplication(Ry3, new Vector3(0, 0, 1)));
         // With k_omega negative, this term grows with angular velocity error.
         Vector3 M = -k_Rd * Wy_Vector - k_omega * e_omega;

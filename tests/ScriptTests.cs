@@ -138,15 +138,15 @@ public class QuadrotorTests
         return body.GetComponent<Rigidbody>();
     }
 
-    // For a level body at rest whose error e lies in the x-z plane of the controller's z-up frame,
-    // the thrust is -(k e.z + m g) along up, and the torque about Unity's z is -k_Rd / 2 times the
-    // x of the unit force demand (-k e + m g z) / |...|.
+    // For a level body at rest whose error e lies in the x-z plane of the controller's z-up frame, with
+    // e.x >= 0 and the force demand (-k e + m g z) pointing up, the thrust is m g - k e.z along up, and
+    // the torque about Unity's z is -k_Rd times the x of the unit force demand.
     private static void AssertPushes(Rigidbody rb, float k, float k_Rd, float ex, float ez)
     {
         float fx = -k * ex, fz = -k * ez + G;
-        float torque = -k_Rd / 2 * fx / MathF.Sqrt(fx * fx + fz * fz);
-        Assert.Equal(new Vector3(0, -(k * ez + G), 0).ToString(), rb.GetAccumulatedForce().ToString());
-        Assert.Equal(new Vector3(0, 0, torque).ToString(), rb.GetAccumulatedTorque().ToString());
+        float torque = -k_Rd * fx / MathF.Sqrt(fx * fx + fz * fz);
+        Assert.Equal(0, (rb.GetAccumulatedForce() - new Vector3(0, G - k * ez, 0)).magnitude, 3);
+        Assert.Equal(0, (rb.GetAccumulatedTorque() - new Vector3(0, 0, torque)).magnitude, 3);
     }
 
     [Theory]
@@ -155,22 +155,32 @@ public class QuadrotorTests
     public void FliesToTheTarget(string name, int port, float k, float k_Rd)
     {
         Rigidbody rb = Started(name, port, new Vector3(0, 1, 0));
-        Scene.Send(port, 1, 0, 2, 0, 0, 0, 1);
+        Scene.Send(port, -1, 0, 2, 0, 0, 0, 1);
         Scene.Step(rb.gameObject, "FixedUpdate");
 
-        AssertPushes(rb, k, k_Rd, -1, -1);
+        AssertPushes(rb, k, k_Rd, 1, -1);
     }
 
     [Fact]
-    public void ControllerSteersToTheOriginWithoutAValidPacket()
+    public void ControllerHoldsItsTargetAndTakesTheOriginWithoutAValidPacket()
     {
-        Rigidbody rb = Started("quadrotor", 12404, new Vector3(2, 1, 0));
+        Rigidbody rb = Started("quadrotor", 12404, new Vector3(2, -1, 0));
         Scene.Step(rb.gameObject, "FixedUpdate");
-        AssertPushes(rb, 50, 25, 2, 1);
+        AssertPushes(rb, 50, 25, 2, -1);
+
+        Scene.Send(12404, 1, 0, 0, 0, 0, 0, 1);
+        Scene.Step(rb.gameObject, "FixedUpdate");
+        Scene.Step(rb.gameObject, "FixedUpdate");
+        AssertPushes(rb, 50, 25, 1, -1);
+
+        // Right over the target the heading falls back to x.
+        Scene.Send(12404, 2, 0, 0, 0, 0, 0, 1);
+        Scene.Step(rb.gameObject, "FixedUpdate");
+        AssertPushes(rb, 50, 25, 0, -1);
 
         Scene.Send(12404, 1, 0, 2);
         Scene.Step(rb.gameObject, "FixedUpdate");
-        AssertPushes(rb, 50, 25, 2, 1);
+        AssertPushes(rb, 50, 25, 2, -1);
     }
 
     [Fact]

@@ -50,8 +50,7 @@ public class MainController : MonoBehaviour
         try
         {
             Debug.Log("Pose Grabber Setting Up Connection");
-            // If binding fails the client stays null and the first GrabControl call will throw on
-            // Available.
+            // If binding fails the client stays null and GrabControl finds no packet.
             udp_client = new UdpClient(port);
         }
         catch(Exception err)
@@ -65,7 +64,7 @@ public class MainController : MonoBehaviour
     {
         byte[] control = null;
         Debug.Log("Trying to grab pose");
-        if(udp_client.Available > 0)
+        if(udp_client?.Available > 0)
         {
             Debug.Log("UDP client available");
             // Drains the socket and keeps only the newest datagram, so packets queued between
@@ -132,6 +131,11 @@ public class MainController : MonoBehaviour
         timestamp_valid = false;
     }
 
+    void OnDestroy()
+    {
+        udp_client?.Close();
+    }
+
     // Update is called once per frame
     void Update()
     {
@@ -156,20 +160,20 @@ public class MainController : MonoBehaviour
         // robo dog
 
         // right back upper leg
-        rb_upper_leg_linkScript.phase = ((phase - skewPhase)* 3.14156f) / 180;
-        rb_lower_leg_linkScript.phase = ((phase - skewPhase) * 3.14156f) / 180;
+        rb_upper_leg_linkScript.phase = ((phase - skewPhase)* Mathf.PI) / 180;
+        rb_lower_leg_linkScript.phase = ((phase - skewPhase) * Mathf.PI) / 180;
 
         // left back
-        lb_upper_leg_linkScript.phase = (phase + skewPhase) * 3.14156f / 180;
-        lb_lower_leg_linkScript.phase = (phase + skewPhase) * 3.14156f / 180;
+        lb_upper_leg_linkScript.phase = (phase + skewPhase) * Mathf.PI / 180;
+        lb_lower_leg_linkScript.phase = (phase + skewPhase) * Mathf.PI / 180;
 
         // right front
-        rf_upper_leg_linkScript.phase = - (phase - skewPhase) * 3.14156f / 180;
-        rf_lower_leg_linkScript.phase = - (phase - skewPhase )* 3.14156f / 180;
+        rf_upper_leg_linkScript.phase = - (phase - skewPhase) * Mathf.PI / 180;
+        rf_lower_leg_linkScript.phase = - (phase - skewPhase )* Mathf.PI / 180;
 
         // left front
-        lf_upper_leg_linkScript.phase = - (phase + skewPhase) * 3.14156f / 180;
-        lf_lower_leg_linkScript.phase = - (phase + skewPhase) * 3.14156f / 180;
+        lf_upper_leg_linkScript.phase = - (phase + skewPhase) * Mathf.PI / 180;
+        lf_lower_leg_linkScript.phase = - (phase + skewPhase) * Mathf.PI / 180;
 
         // Amplitude
 

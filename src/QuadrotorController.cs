@@ -51,7 +51,7 @@ public class QuadrotorController : MonoBehaviour
     {
         byte[] pose = null;
         Debug.Log("Trying to grab pose");
-        if (udp_client.Available > 0)
+        if (udp_client?.Available > 0)
         {
             Debug.Log("UDP client available");
             while (udp_client.Available > 0)
@@ -231,6 +231,11 @@ public class QuadrotorController : MonoBehaviour
         Vector3 M = -k_Rd * Wy_Vector - k_omega * e_omega;
         Vector4 result = new Vector4( M.x, M.y, M.z, u1);
         return result;
+    }
+
+    void OnDestroy()
+    {
+        udp_client?.Close();
     }
 
     // Update is called once per frame

@@ -26,7 +26,7 @@ public class QuadrotorDynamics : MonoBehaviour
         try
         {
             Debug.Log("Pose Grabber Setting Up Connection");
-            // A failed bind leaves the client null and GrabPose throws on the next step.
+            // A failed bind leaves the client null and GrabPose finds no packet.
             udp_client = new UdpClient(port);
         }
         catch (Exception err)
@@ -47,7 +47,7 @@ public class QuadrotorDynamics : MonoBehaviour
     {
         byte[] pose = null;
         Debug.Log("Trying to grab pose");
-        if (udp_client.Available > 0)
+        if (udp_client?.Available > 0)
         {
             Debug.Log("UDP client available");
             // Keeps only the newest datagram; older queued ones are discarded.
@@ -216,6 +216,11 @@ public class QuadrotorDynamics : MonoBehaviour
         Vector3 M = -k_Rd * Wy_Vector - k_omega * e_omega;
         Vector4 result = new Vector4(M.x, M.y, M.z, u1);
         return result;
+    }
+
+    void OnDestroy()
+    {
+        udp_client?.Close();
     }
 
     // Update is called once per frame

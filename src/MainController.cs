@@ -16,7 +16,7 @@ public class MainController : MonoBehaviour
     private UdpClient udp_client;
     private IPEndPoint ip_endpoint;
     private const int POSE_LENGTH = 5;
-    private const int STAMP_LENGTH = (0);
+    private const int STAMP_LENGTH = 0;
 
     private GameObject rb_upper_leg_link;
     private GameObject lb_upper_leg_link;
@@ -37,7 +37,7 @@ public class MainController : MonoBehaviour
     private RoboDogControl lf_lower_leg_linkScript;
 
 
-    public float[] inputs_ = new float[5];
+    public float[] inputs_ = new float[POSE_LENGTH];
     
     public float frequency = 4;
     public float phase;
@@ -73,11 +73,11 @@ public class MainController : MonoBehaviour
             {
                 control = udp_client.Receive(ref ip_endpoint);
             }
-            float[] control_vector = new float[5];
+            float[] control_vector = new float[POSE_LENGTH];
             Debug.Log("Expected packet length: " + control.Length.ToString() + "Actual Value: " + (POSE_LENGTH * 4).ToString());
             // Only a packet of exactly 20 bytes (five 4-byte floats) is accepted; any other length
             // leaves the gait unchanged for this frame.
-            if( ((POSE_LENGTH * 4)) == control.Length )
+            if( (POSE_LENGTH * 4) == control.Length )
             {
                 // STAMP_LENGTH is zero, so this copies nothing and the empty timestamp array is
                 // never overrun.
@@ -87,7 +87,7 @@ public class MainController : MonoBehaviour
                 {
                     // Floats are read in the machine's byte order, so the sender must use the same
                     // endianness.
-                    control_vector[i] = BitConverter.ToSingle(control,4*(i));
+                    control_vector[i] = BitConverter.ToSingle(control,4*i);
                 }
                 Debug.Log("UDP data recived");
             }

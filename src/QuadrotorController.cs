@@ -21,10 +21,10 @@ public class QuadrotorController : MonoBehaviour
     public bool timestamp_valid;
     private UdpClient udp_client;
     private IPEndPoint ip_endpoint;
-    private float[] pose_vector = new float[7];
+    private float[] pose_vector = new float[POSE_LENGTH];
     public GameObject vehicle;
-    private const int POSE_LENGTH = (7);
-    private const int STAMP_LENGTH = (0);
+    private const int POSE_LENGTH = 7;
+    private const int STAMP_LENGTH = 0;
 
     private void Connect()
     {
@@ -58,7 +58,7 @@ public class QuadrotorController : MonoBehaviour
             {
                 pose = udp_client.Receive(ref ip_endpoint);
             }
-            pose_vector = new float[7];
+            pose_vector = new float[POSE_LENGTH];
             // Expects exactly 28 bytes, seven 4-byte floats: position then quaternion.
             if ((POSE_LENGTH * 4) == pose.Length)
             {
@@ -66,7 +66,7 @@ public class QuadrotorController : MonoBehaviour
                 timestamp_valid = true;
                 for (int i = 0; i < POSE_LENGTH; ++i)
                 {
-                    pose_vector[i] = BitConverter.ToSingle(pose, 4 * (i));
+                    pose_vector[i] = BitConverter.ToSingle(pose, 4 * i);
                 }
             }
             else

@@ -18,8 +18,8 @@ public class QuadrotorDynamics : MonoBehaviour
     private UdpClient udp_client;
     private IPEndPoint ip_endpoint;
     public GameObject vehicle;
-    private const int POSE_LENGTH = (7);
-    private const int STAMP_LENGTH = (0);
+    private const int POSE_LENGTH = 7;
+    private const int STAMP_LENGTH = 0;
 
     private void Connect()
     {
@@ -55,7 +55,7 @@ public class QuadrotorDynamics : MonoBehaviour
             {
                 pose = udp_client.Receive(ref ip_endpoint);
             }
-            float[] pose_vector = new float[7];
+            float[] pose_vector = new float[POSE_LENGTH];
             // Only a 28-byte packet is used; anything else returns null and the step is skipped.
             if ((POSE_LENGTH * 4) == pose.Length)
             {
@@ -64,7 +64,7 @@ public class QuadrotorDynamics : MonoBehaviour
                 timestamp_valid = true;
                 for (int i = 0; i < POSE_LENGTH; ++i)
                 {
-                    pose_vector[i] = BitConverter.ToSingle(pose, 4 * (i));
+                    pose_vector[i] = BitConverter.ToSingle(pose, 4 * i);
                 }
             }
             else

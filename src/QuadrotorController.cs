@@ -177,30 +177,29 @@ public class QuadrotorController : MonoBehaviour
         Vector3 e = q_f - T;
         Vector3 e_dot = q_d - q_d3;
         // The gravity term is +m*g on z, so at zero error and velocity this equals (0, 0, m*9.81).
-        Vector3 FyPlus = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
-        Vector3 FyMinus = new Vector3(0, 0, 0);
+        Vector3 ForceDesired = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
+        Vector3 ZBDesired = new Vector3(0, 0, 0);
         // Magnitude is never negative, so the else branch always runs.
-        if (FyPlus.magnitude < 0)
+        if (ForceDesired.magnitude < 0)
         {
-            FyMinus = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / 0.1f;
+            ZBDesired = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / 0.1f;
         }
         else
         {
-            FyPlus = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
-            // Normalising makes Fy the desired body z axis; a zero force vector would divide by
+            ForceDesired = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
+            // Normalising gives the desired body z axis; a zero force vector would divide by
             // zero.
-            FyMinus = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / FyPlus.magnitude;
+            ZBDesired = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / ForceDesired.magnitude;
         }
-        Vector3 Fy = FyMinus;
         
         // The desired x axis lies along the horizontal position error, or along x when the vehicle
         // is over the target and that error is zero.
         Vector3 xcDesired = e.x == 0 && e.y == 0 ? new Vector3(1, 0, 0) : new Vector3(e.x, e.y, 0);
-        Vector3 ZBcrossXC = Vector3.Cross(Fy, xcDesired);
-        Vector3 YBDesired = Vector3.Cross(Fy, xcDesired) / ZBcrossXC.magnitude;
-        // The x axis is made perpendicular to Fy and YBDesired so that Rd is a rotation.
-        xcDesired = Vector3.Cross(YBDesired, Fy);
-        float[,] Rd_Matrix = new float[,] { { xcDesired[0], xcDesired[1], xcDesired[2] }, { YBDesired[0], YBDesired[1], YBDesired[2] }, { Fy[0], Fy[1], Fy[2] } };
+        Vector3 ZBcrossXC = Vector3.Cross(ZBDesired, xcDesired);
+        Vector3 YBDesired = Vector3.Cross(ZBDesired, xcDesired) / ZBcrossXC.magnitude;
+        // The x axis is made perpendicular to ZBDesired and YBDesired so that Rd is a rotation.
+        xcDesired = Vector3.Cross(YBDesired, ZBDesired);
+        float[,] Rd_Matrix = new float[,] { { xcDesired[0], xcDesired[1], xcDesired[2] }, { YBDesired[0], YBDesired[1], YBDesired[2] }, { ZBDesired[0], ZBDesired[1], ZBDesired[2] } };
 
         // Each elementary rotation is transposed before composing, giving the inverse of the Euler
         // rotation.
@@ -224,7 +223,7 @@ public class QuadrotorController : MonoBehaviour
                                          MatrixMultiplication(MatrixTranspose(Ry3), Rd_Matrix))),0.5f);
         Vector3 Wy_Vector = new Vector3(Wy[2, 1], Wy[0, 2], Wy[1, 0]);
         Vector3 e_omega = omega - MatrixVectorMultiplication(MatrixTranspose(Ry3), MatrixVectorMultiplication(Rd_Matrix, omega_d));
-        // Thrust is the force demand FyPlus projected on the body z axis.
+        // Thrust is the force demand ForceDesired projected on the body z axis.
         float u1 = VectorVectorMultiplication((-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT),
                                  MatrixVectorMultiplication(Ry3, new Vector3(0, 0, 1)));
         // k_omega is negative, so this term adds angular velocity error rather than damping it.

@@ -166,29 +166,28 @@ public class QuadrotorDynamics : MonoBehaviour
         Vector3 e = q_f - T;
         Vector3 e_dot = q_d - q_d3;
         // At rest on target this equals (0, 0, m*9.81), the hover force.
-        Vector3 FyPlus = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
-        Vector3 FyMinus = new Vector3(0, 0, 0);
+        Vector3 ForceDesired = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
+        Vector3 ZBDesired = new Vector3(0, 0, 0);
         // Magnitude is never negative, so only the normalising branch runs.
-        if (FyPlus.magnitude < 0)
+        if (ForceDesired.magnitude < 0)
         {
-            FyMinus = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / 0.1f;
+            ZBDesired = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / 0.1f;
         }
         else
         {
-            FyPlus = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
+            ForceDesired = -k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT;
             // Dividing by the magnitude gives a unit z axis; a zero vector would give NaN.
-            FyMinus = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / FyPlus.magnitude;
+            ZBDesired = (-k * e - k_v * e_dot - m * g * new Vector3(0, 0, -1) + m * q_ddT) / ForceDesired.magnitude;
         }
-        Vector3 Fy = FyMinus;
 
-        // Fixing the desired x axis avoids the zero vector above the target, but Fy parallel to x
-        // would still zero the cross product.
+        // Fixing the desired x axis avoids the zero vector above the target, but ZBDesired parallel
+        // to x would still zero the cross product.
         Vector3 xcDesired = new Vector3(1, 0, 0);
-        Vector3 ZBcrossXC = Vector3.Cross(Fy, xcDesired);
-        Vector3 YBDesired = Vector3.Cross(Fy, xcDesired) / ZBcrossXC.magnitude;
-        // The x axis is made perpendicular to Fy and YBDesired so that Rd is a rotation.
-        xcDesired = Vector3.Cross(YBDesired, Fy);
-        float[,] Rd_Matrix = new float[,] { { xcDesired[0], xcDesired[1], xcDesired[2] }, { YBDesired[0], YBDesired[1], YBDesired[2] }, { Fy[0], Fy[1], Fy[2] } };
+        Vector3 ZBcrossXC = Vector3.Cross(ZBDesired, xcDesired);
+        Vector3 YBDesired = Vector3.Cross(ZBDesired, xcDesired) / ZBcrossXC.magnitude;
+        // The x axis is made perpendicular to ZBDesired and YBDesired so that Rd is a rotation.
+        xcDesired = Vector3.Cross(YBDesired, ZBDesired);
+        float[,] Rd_Matrix = new float[,] { { xcDesired[0], xcDesired[1], xcDesired[2] }, { YBDesired[0], YBDesired[1], YBDesired[2] }, { ZBDesired[0], ZBDesired[1], ZBDesired[2] } };
 
         float[,] R_pitch3 = MatrixTranspose(new float[,] { { 1, 0, 0 },
                                                  { 0, Mathf.Cos(R[0]), -Mathf.Sin(R[0])},
